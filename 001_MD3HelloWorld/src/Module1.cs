@@ -595,14 +595,12 @@ namespace MD3HelloWorld
             int intReturn = 0;
             if (int.TryParse(response, out intReturn))
             {
-                // The prompt says the default is 10000, but out-of-range or empty input actually
-                // sets 1000.
                 if (intReturn < 1 | intReturn > 40000)
-                    intReturn = 1000;
+                    intReturn = 10000;
             }
             else
             {
-                intReturn = 1000;
+                intReturn = 10000;
                 Console.WriteLine(string.Format("{0}", intReturn));
             }
 

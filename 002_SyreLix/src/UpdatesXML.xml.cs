@@ -172,9 +172,10 @@ namespace SyreLix
                 Console.WriteLine(ex.Message);
             }
 
-            // This needs both a parsed version and a non-blank URL. It does not compare that
-            // version with the running one.
-            return (newVersion != null && !string.IsNullOrWhiteSpace(downloadUrl));
+            // This needs a parsed version newer than that of the assembly holding the caller's
+            // Updates class, and a non-blank URL.
+            return (newVersion != null && !string.IsNullOrWhiteSpace(downloadUrl)
+                && newVersion > GetType().Assembly.GetName().Version);
         }
     }
 }
