@@ -47,12 +47,12 @@ namespace MD3Demo
         }
 
         /// <summary>
-        /// Load only styles the chart; the designer's sample points stay until the first profile
-        /// change redraws it.
+        /// Styles the chart and draws the profile for the values the form was given.
         /// </summary>
         private void frmSpeedProfile_Load(object sender, EventArgs e)
         {
             SetupSpeedProfileChart();
+            UpdateSpeedProfile();
         }
 
         private void SetupSpeedProfileChart()
