@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -60,6 +61,29 @@ namespace SyreLix.Tests
                 at = program.SendAfter("Move completed", at, "");
                 program.SendAfter("Press any key to quit.", at, " ");
                 Assert.True(program.WaitForExit());
+            }
+            Directory.Delete(directory, true);
+        }
+
+        [Fact]
+        public void TheLibraryExampleListsTheDevicesAndTheNewerVersion()
+        {
+            string directory = NewDirectory();
+            using (new DeviceStandIn("COM3", "1 2", directory))
+            {
+                string example = DeviceStandIn.Program(Path.Combine("002_SyreLix", "example"), "SyreLixExample.exe");
+                var program = Process.Start(new ProcessStartInfo("mono", example + " " + Path.Combine(Path.GetDirectoryName(example), "updates.xml") + " COM3")
+                {
+                    WorkingDirectory = directory,
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true
+                });
+                string output = program.StandardOutput.ReadToEnd();
+                program.WaitForExit();
+
+                Assert.Contains("MD3 connected on COM3; 3 device(s) on the bus.", output);
+                Assert.Contains("  MD3 at address 2 on COM3, serial number 20002.", output);
+                Assert.Contains("Version 1.1.0.0 is available at http://localhost/downloads/SyreLixExample-1.1.0.zip.", output);
             }
             Directory.Delete(directory, true);
         }
