@@ -6,7 +6,7 @@
  *  - The modem lines of a real serial port: a pseudo-terminal refuses the TIOCMGET, TIOCMSET,
  *    TIOCMBIS and TIOCMBIC requests that mono's SerialPort.Open makes to set DTR and RTS; here
  *    they succeed with no lines set.
- * Build: gcc -shared -fPIC -o libkernel32.so stubs/kernel32.c -ldl
+ * The test project builds it: gcc -shared -fPIC -o stubs/libkernel32.so stubs/kernel32.c -ldl
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>
@@ -15,7 +15,7 @@
 #include <sys/ioctl.h>
 #include <unistd.h>
 
-static uint32_t query_dos_device(const uint16_t *name)
+uint32_t QueryDosDevice(const uint16_t *name, uint16_t *target, uint32_t max)
 {
     char path[256];
     size_t i = 0;
@@ -27,16 +27,6 @@ static uint32_t query_dos_device(const uint16_t *name)
         path[i] = (char)name[i];
     path[i] = 0;
     return access(path, F_OK) == 0 ? 1 : 0;
-}
-
-uint32_t QueryDosDevice(const uint16_t *name, uint16_t *target, uint32_t max)
-{
-    return query_dos_device(name);
-}
-
-uint32_t QueryDosDeviceW(const uint16_t *name, uint16_t *target, uint32_t max)
-{
-    return query_dos_device(name);
 }
 
 int ioctl(int fd, unsigned long request, ...)

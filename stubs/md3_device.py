@@ -71,7 +71,6 @@ class Device:
         self.registers[SERIAL_NUMBER] = 20000 + address
         self.registers[FIRMWARE_VERSION] = 100
         self.eeprom = dict(FACTORY)
-        self.firmware_left = None
         self.restart()
 
     def restart(self):

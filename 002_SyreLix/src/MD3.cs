@@ -196,11 +196,7 @@ namespace SyreLix
                 mClientID = -1;
                 mIsCommunicating = false;
             }
-            foreach (IDevice device in mDevices.ToArray())
-            {
-                device.Close();
-            }
-            mDevices.Clear();
+            CloseDevices();
             if (wasOpen)
                 OnClosed?.Invoke(this, EventArgs.Empty);
         }
@@ -572,11 +568,7 @@ namespace SyreLix
         /// <returns>The number of devices found.</returns>
         public int ScanDevices()
         {
-            foreach (IDevice device in mDevices.ToArray())
-            {
-                device.Close();
-            }
-            mDevices.Clear();
+            CloseDevices();
             if (!IsOpen)
                 return 0;
 
@@ -594,6 +586,15 @@ namespace SyreLix
                     device.Close();
             }
             return mDevices.Count;
+        }
+
+        private void CloseDevices()
+        {
+            foreach (IDevice device in mDevices.ToArray())
+            {
+                device.Close();
+            }
+            mDevices.Clear();
         }
 
         public string Product

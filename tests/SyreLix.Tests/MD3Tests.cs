@@ -90,11 +90,12 @@ namespace SyreLix.Tests
             md3.ReadRegister(MD3.Register.MovementStatus);
             Assert.True(md3.IsIdle);
 
+            md3.AccelerationDeceleration = 20000;
             md3.WriteRegister(MD3.Register.Command, 2);
             md3.DecelerateAndStop = true;
             md3.ReadRegister(MD3.Register.MovementStatus);
             Assert.False(md3.IsIdle);
-            Thread.Sleep(400);
+            Thread.Sleep(800);
             md3.ReadRegister(MD3.Register.MovementStatus);
             Assert.True(md3.IsIdle);
         }
