@@ -80,6 +80,7 @@ namespace MD3Demo
             InvalidateEEPROM();
             lblInfo.Text = "Do not disconnect the device while downloading firmware. Downloading firmware...";
             mMD3.DownloadFirmwareFile(mParentForm.DownloadFileName, "Encoders");
+            DialogResult = DialogResult.OK;
         }
 
         private void InvalidateEEPROM()

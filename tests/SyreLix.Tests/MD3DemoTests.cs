@@ -47,7 +47,8 @@ namespace SyreLix.Tests
         }
 
         /// <summary>
-        /// Runs frmDownloadProgress on a firmware file as Form1 does after its file dialog.
+        /// Runs frmDownloadProgress on a firmware file as Form1 does after its file dialog, with OK
+        /// clicked once the dialog is shown.
         /// </summary>
         private void DownloadFirmware(bool restoreFromEEPROM)
         {
@@ -56,15 +57,56 @@ namespace SyreLix.Tests
             mForm.DownloadFileName = file;
             using (var dialog = new frmDownloadProgress(Control<MD3>(mForm, "mMD3"), mForm))
             {
-                dialog.Show();
-                Control<RadioButton>(dialog, restoreFromEEPROM ? "optRestoreFromEEPROM" : "optRestoreFactoryDefaults").Checked = true;
-                Control<Button>(dialog, "btnOK").PerformClick();
+                dialog.Shown += (sender, e) =>
+                {
+                    Control<RadioButton>(dialog, restoreFromEEPROM ? "optRestoreFromEEPROM" : "optRestoreFactoryDefaults").Checked = true;
+                    Control<Button>(dialog, "btnOK").PerformClick();
+                };
+                Assert.Equal(DialogResult.OK, dialog.ShowDialog(mForm));
                 Assert.Equal(restoreFromEEPROM, dialog.RestoreFromEEPROM);
-                dialog.Close();
             }
             File.Delete(file);
             typeof(Form1).GetMethod("ReinitializeAfterDownload", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(mForm, new object[] { restoreFromEEPROM });
+        }
+
+        /// <summary>
+        /// Starts MD3Demo.exe with its own configuration file in a new AppDomain, as a new run of the
+        /// program. Once Form1 is shown, frmDownloadProgress is opened, its restore choice read, set to
+        /// restoreFromEEPROM and closed, and Form1 is closed. Returns the choice read.
+        /// </summary>
+        private static bool StartMD3Demo(bool restoreFromEEPROM)
+        {
+            string directory = AppDomain.CurrentDomain.BaseDirectory;
+            AppDomain program = AppDomain.CreateDomain("MD3Demo.exe", null, new AppDomainSetup
+            {
+                ApplicationBase = directory,
+                ConfigurationFile = Path.Combine(directory, "MD3Demo.exe.config")
+            });
+            program.SetData("choice", restoreFromEEPROM);
+            program.DoCallBack(ChooseRestoreOnceShown);
+            program.ExecuteAssembly(Path.Combine(directory, "MD3Demo.exe"));
+            return (bool)program.GetData("restored");
+        }
+
+        private static void ChooseRestoreOnceShown()
+        {
+            Application.Idle += ChooseRestore;
+        }
+
+        private static void ChooseRestore(object sender, EventArgs e)
+        {
+            Application.Idle -= ChooseRestore;
+            var form = (Form1)Application.OpenForms[0];
+            using (var dialog = new frmDownloadProgress(Control<MD3>(form, "mMD3"), form))
+            {
+                AppDomain.CurrentDomain.SetData("restored", dialog.RestoreFromEEPROM);
+                dialog.Show();
+                bool choice = (bool)AppDomain.CurrentDomain.GetData("choice");
+                Control<RadioButton>(dialog, choice ? "optRestoreFromEEPROM" : "optRestoreFactoryDefaults").Checked = true;
+                dialog.Close();
+            }
+            form.Close();
         }
 
         [Fact]
@@ -119,13 +161,15 @@ namespace SyreLix.Tests
             DownloadFirmware(true);
 
             Assert.Contains("Saved the device settings to EEPROM.", Log);
-            Assert.Contains("Firmware download complete.", Log);
+            Assert.Contains("Downloading firmware... 32%.  Do not disconnect device.", Log);
+            Assert.Contains("Downloading firmware... 96%.  Do not disconnect device.", Log);
+            Assert.Contains("Firmware download complete. Please wait while device is re-initializing...", Log);
             Assert.DoesNotContain("Error", Log);
             Assert.Equal("2222", Row(2)[2]);
         }
 
         [Fact]
-        public void TheFactoryDefaultsChoiceRestoresTheDeviceAt9600AndIsRemembered()
+        public void TheFactoryDefaultsChoiceRestoresTheDeviceAt9600()
         {
             using (new DeviceStandIn("COM32", "1 --baud 19200"))
             {
@@ -142,11 +186,16 @@ namespace SyreLix.Tests
                 Assert.Equal("10000", Row(2)[2]);
                 Assert.Equal("1", Row(0x0D)[2]);
                 using (var dialog = new frmDownloadProgress(Control<MD3>(mForm, "mMD3"), mForm))
-                {
-                    Assert.False(dialog.RestoreFromEEPROM);
                     Assert.Equal("Download Firmware at Baud Rate 9600", dialog.Text);
-                }
             }
+        }
+
+        [Fact]
+        public void TheRestoreChoiceIsKeptForTheNextStart()
+        {
+            StartMD3Demo(false);
+            Assert.False(StartMD3Demo(true));
+            Assert.True(StartMD3Demo(true));
         }
     }
 }
