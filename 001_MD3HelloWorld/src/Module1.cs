@@ -206,12 +206,13 @@ namespace MD3HelloWorld
             {
                 key = Console.ReadKey();
 
-                // Any key runs while the device is communicating. Otherwise only the keys before F
+                // Any key runs while the device is communicating. Otherwise only the keys A to E
                 // (port, baud, address, open/close, clear errors) and Q are honoured. This works
-                // because ConsoleKey values for letters are in alphabetical order, so "key <
-                // ConsoleKey.F" means A through E. Non-short-circuit | and & are used, so every
-                // operand is evaluated, but each one is only a property read or a comparison.
-                if ((MyMD3.IsCommunicating) | (!(MyMD3.IsCommunicating) & key.Key < ConsoleKey.F) | key.Key == ConsoleKey.Q)
+                // because ConsoleKey values for letters are in alphabetical order; the arrow keys
+                // lie below A, so they move no device that does not answer. Non-short-circuit | and
+                // & are used, so every operand is evaluated, but each one is only a property read or
+                // a comparison.
+                if ((MyMD3.IsCommunicating) | (!(MyMD3.IsCommunicating) & key.Key >= ConsoleKey.A & key.Key < ConsoleKey.F) | key.Key == ConsoleKey.Q)
                 {
                     switch (key.Key)
                     {
@@ -759,9 +760,8 @@ namespace MD3HelloWorld
             string response = Console.ReadLine().ToUpper();
 
             int intReturn = 0;
-            // A parsed number is passed through without a range check. Only text that does not
-            // parse becomes 0.
-            if (!int.TryParse(response, out intReturn))
+            // Text that does not parse, or a number outside 0..7, becomes 0.
+            if (!int.TryParse(response, out intReturn) | intReturn < 0 | intReturn > 7)
             {
                 intReturn = 0;
                 Console.WriteLine(string.Format("{0}", intReturn));

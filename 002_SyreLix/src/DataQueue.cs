@@ -68,11 +68,11 @@ namespace SyreLix
 
         public void Add(T c)
         {
-            if (IsFull)
-                throw new Exception("DataQueue Overflow.");
-
             lock (mQueueLock)
             {
+                if (IsFull)
+                    throw new Exception("DataQueue Overflow.");
+
                 mSize++;
 
                 mQueue[mHead++] = c;
@@ -89,25 +89,29 @@ namespace SyreLix
 
         public void Add(T[] data)
         {
-            // The whole batch is checked before any item is added.
-            if (mSize + data.Length > mMaxSize)
-                throw new Exception("DataQueue Overflow.");
-
-            foreach (var i in data)
+            // The whole batch is checked before any item is added, under the lock that each Add
+            // takes again, so no other thread adds in between.
+            lock (mQueueLock)
             {
-                Add(i);
+                if (mSize + data.Length > mMaxSize)
+                    throw new Exception("DataQueue Overflow.");
+
+                foreach (var i in data)
+                {
+                    Add(i);
+                }
             }
         }
 
         public T Get()
         {
-            if (IsEmpty)
-                throw new Exception("DataQueue Underflow");
-
             T c;
 
             lock (mQueueLock)
             {
+                if (IsEmpty)
+                    throw new Exception("DataQueue Underflow");
+
                 mSize--;
 
                 c = mQueue[mTail++];

@@ -49,8 +49,8 @@ namespace SyreLix
         private bool mIsScanning;
         private List<IDevice> mDeviceList;
         /// <summary>
-        /// This queue is written by the WMI callback thread and drained by the processing task. The
-        /// enqueue in mEventWatcher_EventArrived takes no lock.
+        /// This queue is written by the WMI callback thread and drained by the processing task, both
+        /// under mHardwareEventQueueLock.
         /// </summary>
         private readonly Queue<EventArrivedEventArgs> mHardwareEventQueue = new Queue<EventArrivedEventArgs>();
         private Task mHardwareEventTask;
@@ -93,15 +93,19 @@ namespace SyreLix
             DeviceList = deviceList;
             try
             {
+                // A watcher from an earlier Initialize stops delivering before it is replaced.
+                mEventWatcher?.Stop();
+                mEventWatcher?.Dispose();
                 var scope = new ManagementScope("root\\CIMV2") { Options = { EnablePrivileges = true } };
-                // This changes the culture of the calling thread for the rest of its life, not
-                // just for building the query.
+                // The calling thread's culture is invariant only while the query is built.
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
                 Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
                 var query =
                         new WqlEventQuery(
                             "select * from __InstanceOperationEvent within " +
                             Convert.ToString(.5, CultureInfo.InvariantCulture) +
                             " where TargetInstance ISA 'Win32_USBControllerdevice'");
+                Thread.CurrentThread.CurrentCulture = culture;
                 mEventWatcher = new ManagementEventWatcher(scope, query);
                 mEventWatcher.EventArrived += mEventWatcher_EventArrived;
                 mEventWatcher.Start();
@@ -176,19 +180,21 @@ namespace SyreLix
 
         /// <summary>
         /// This runs on a WMI thread. At most one processing task is started while
-        /// mHardwareEventTask is non-null, and later events just join the queue.
+        /// mHardwareEventTask is non-null, and later events wait for the queue's lock and join it.
         /// </summary>
         private void mEventWatcher_EventArrived(object sender, EventArrivedEventArgs e)
         {
-            mHardwareEventQueue.Enqueue(e);
-            if (mHardwareEventTask == null)
-                mHardwareEventTask = Task.Factory.StartNew(ProcessHardwareEvents);
+            lock (mHardwareEventQueueLock)
+            {
+                mHardwareEventQueue.Enqueue(e);
+                if (mHardwareEventTask == null)
+                    mHardwareEventTask = Task.Factory.StartNew(ProcessHardwareEvents);
+            }
         }
 
         /// <summary>
         /// The loop drains the whole queue, including events that arrive while it runs. The task
-        /// field is cleared only afterwards. An event that is enqueued after the loop exits but
-        /// before the field is cleared starts no new task and waits for the next event.
+        /// field is cleared under the queue's lock, so an event that arrives later starts a new task.
         /// </summary>
         private void ProcessHardwareEvents()
         {
@@ -241,10 +247,10 @@ namespace SyreLix
                         eventArgs.NewEvent.Dispose();
                         eventDetail?.Dispose();
                     }
+                    mHardwareEventTask = null;
                 }
                 IsProcessingHardwareEvent = false;
             }
-            mHardwareEventTask = null;
         }
 
         private bool IsProcessingHardwareEvent { get; set; } = false;
@@ -279,8 +285,10 @@ namespace SyreLix
                 mCancellationTokenSource = new CancellationTokenSource();
                 // This probe runs synchronously on the hot-plug processing task, so later queued
                 // events wait until it finishes.
+                IsScanning = true;
                 var device = ScanForDeviceOnConnection(connection, DeviceTypeFilters, DeviceList,
                     mCancellationTokenSource.Token);
+                IsScanning = false;
                 if (device != null)
                     lock (mDeviceListLock)
                     {
@@ -329,7 +337,7 @@ namespace SyreLix
                 lock (mDeviceListLock)
                 {
                     mDevices.Remove(device);
-                    OnConnectionChanged(new DeviceConnectionEventArgs(device, device.Connection, false,
+                    OnConnectionChanged?.Invoke(new DeviceConnectionEventArgs(device, device.Connection, false,
                         GetNumberDevicesOnBus(device.Connection)));
                 }
             }
@@ -356,11 +364,10 @@ namespace SyreLix
                         devicesToRemove.Add(device);
                         device.OnClosed -= device_OnClosed;
                         device.Close();
-                        // This counts the devices on the same connection other than this one. With
-                        // three devices on COM3, the first closed reports 2. The list is not
-                        // trimmed until after the loop, so later devices on the same connection
-                        // report the same figure.
-                        numDevices = mDevices.Where(d => d.Connection == device.Connection && d != device).Count();
+                        // This counts the devices on the same connection that are not yet removed.
+                        // With three devices on COM3, the closes report 2, 1 and 0. The list is
+                        // not trimmed until after the loop, so the devices to remove are left out.
+                        numDevices = mDevices.Where(d => d.Connection == device.Connection && !devicesToRemove.Contains(d)).Count();
                         OnConnectionChanged(new DeviceConnectionEventArgs(device, connection, false, numDevices));
                     }
                 }
@@ -511,17 +518,21 @@ namespace SyreLix
                 // ignored
             }
             mCancellationTokenSource = new CancellationTokenSource();
+            // Each scan keeps its own token, so a later scan's new token does not revive it. The
+            // scan counts as running until PerformScan ends, between ports too.
+            CancellationToken token = mCancellationTokenSource.Token;
+            IsScanning = true;
 
             if (isAsync)
-                Task.Factory.StartNew(() => PerformScan(portsToScan, deviceTypeFilterStrings, deviceList));
+                Task.Factory.StartNew(() => PerformScan(portsToScan, deviceTypeFilterStrings, deviceList, token));
             else
-                PerformScan(portsToScan, deviceTypeFilterStrings, deviceList);
+                PerformScan(portsToScan, deviceTypeFilterStrings, deviceList, token);
             // In async mode this returns 0 at once, because the list has just been cleared and the
             // scan has not finished. Listen for OnScanComplete instead.
             return mDevices.Count;
         }
 
-        private void PerformScan(string[] portsToScan, string[] deviceTypeFilterStrings, List<IDevice> deviceList)
+        private void PerformScan(string[] portsToScan, string[] deviceTypeFilterStrings, List<IDevice> deviceList, CancellationToken token)
         {
             // Explicit port lists are sorted too. Only when no list is given is mPorts refreshed,
             // through GetPortNames.
@@ -546,7 +557,7 @@ namespace SyreLix
                         PostStatusUpdate("Scanning for devices on " + port + "...", Priority.System);
                         
 
-                        var device = ScanForDeviceOnConnection(port, deviceTypeFilterStrings, deviceList, mCancellationTokenSource.Token);
+                        var device = ScanForDeviceOnConnection(port, deviceTypeFilterStrings, deviceList, token);
                         if (device != null)
                         {
                             lock (mDeviceListLock)
@@ -579,7 +590,7 @@ namespace SyreLix
 
                         // Cancellation is checked only between ports, and only after a port that
                         // opened without error. A port that throws does not reach this check.
-                        if (mCancellationTokenSource.Token.IsCancellationRequested)
+                        if (token.IsCancellationRequested)
                             break;
                     }
                     catch (Exception e)
@@ -591,7 +602,8 @@ namespace SyreLix
                 }
             }
 
-            PostStatusUpdate("Scan " + (mCancellationTokenSource.Token.IsCancellationRequested ? "canceled" : "complete") + ".", Priority.System);
+            PostStatusUpdate("Scan " + (token.IsCancellationRequested ? "canceled" : "complete") + ".", Priority.System);
+            IsScanning = false;
             OnScanComplete?.Invoke(this, new EventArgs());
         }
 
@@ -658,16 +670,14 @@ namespace SyreLix
 
         /// <summary>
         /// The device types are tried in load order, and the first one that creates an instance
-        /// wins. Filters match "All", the Product name or the class name. IsScanning is set for the
-        /// whole loop, and PostSerialDeviceAdded reads it to skip probes.
+        /// wins. Filters match "All", the Product name or the class name. Its callers set IsScanning
+        /// around it, and PostSerialDeviceAdded reads it to skip probes.
         /// </summary>
         private IDevice ScanForDeviceOnConnection(string connection, string[] deviceTypeFilterStrings,
             List<IDevice> deviceList, CancellationToken ct)
         {
             if (mDeviceTypes == null || mDeviceTypes.Count == 0)
                 LoadSupportedDeviceTypes();
-
-            IsScanning = true;
 
             IDevice device = null;
             foreach (IDevice devType in mDeviceTypes)
@@ -694,8 +704,8 @@ namespace SyreLix
                         PostStatusUpdate("Scanning device type " + devType.Product + " on " + connection,
                             Priority.System);
                         settings.CancellationToken = ct;
-                        // The error handler is attached only around the probe. If the probe
-                        // throws, the detach is skipped and the handler stays attached.
+                        // The error handler is attached only around the probe, and detached in the
+                        // catch below if the probe throws.
                         devType.OnError += DevType_OnError;
                         device = devType.USDInternalCreateInstance(connection, settings);
                         devType.OnError -= DevType_OnError;
@@ -709,6 +719,7 @@ namespace SyreLix
                     }
                     catch (Exception e)
                     {
+                        devType.OnError -= DevType_OnError;
                         if (ct.IsCancellationRequested)
                             break;
 
@@ -721,7 +732,6 @@ namespace SyreLix
                     }
                 }
             }
-            IsScanning = false;
             return device;
         }
 
@@ -739,7 +749,9 @@ namespace SyreLix
         {
             IDevice device = null;
 
-            foreach (IDevice d in Devices)
+            // A copy taken under the list's lock, so a scan that adds devices meanwhile does not
+            // break the loop.
+            foreach (IDevice d in GetDeviceListOfType<IDevice>(deviceType))
             {
                 if (d.GetType() == deviceType || d.GetType().IsSubclassOf(deviceType))
                 {

@@ -173,7 +173,10 @@ namespace SyreLix
         public Boolean IsConnected(Int32 iClientID)
         {
             // Check the client ID registry, and return a True/False value for the passed client ID
-            return m_Clients.Exists(delegate (int i) { return i == iClientID; });
+            lock (m_thisLock)
+            {
+                return m_Clients.Exists(delegate (int i) { return i == iClientID; });
+            }
         }
 
         private static Boolean MatchID(Int32 iListItem, Int32 iClient)
@@ -507,9 +510,8 @@ namespace SyreLix
                 }
                 catch (Exception readReceiveError)
                 {
-                    // On failure the exception message is returned in place of the reply, so a
-                    // caller cannot tell it apart from device data by its type.
-                    response = readReceiveError.Message;
+                    // On failure the reply is empty and the exception message goes to LastError.
+                    mLastError = readReceiveError.Message;
                 }
             }
 

@@ -75,12 +75,15 @@ namespace MD3Demo
             // velocities are negated for negative moves.
             int stepsToMoveAbs = Math.Abs(mStepsToMove);
             SpeedProfileChart.Series["Velocity"].Points.Clear();
+            SpeedProfileChart.ChartAreas["draw"].AxisX.StripLines.Clear();
+            SpeedProfileChart.ChartAreas["draw"].AxisY.Minimum = double.NaN;
+            SpeedProfileChart.ChartAreas["draw"].AxisY.Maximum = double.NaN;
             SpeedProfileChart.ChartAreas["draw"].AxisX.Minimum = 0;
             SpeedProfileChart.ChartAreas["draw"].AxisX.Maximum = stepsToMoveAbs;
             SpeedProfileChart.ChartAreas["draw"].AxisX.Interval = stepsToMoveAbs;
 
             // With under two steps, a speed below 2 or no positive acceleration, nothing is
-            // plotted and the cleared chart stays empty.
+            // plotted and the cleared chart stays empty: no markers, and an automatic Y range.
             if (Math.Abs(stepsToMoveAbs) > 1 && Math.Abs(mSelectedSpeed) > 1 && mAccelerationDeceleration > 0)
             {
                 // Integer division, so 5 steps give 2. The long cast below keeps speed squared
@@ -128,7 +131,7 @@ namespace MD3Demo
                     SpeedProfileChart.Series["Velocity"].Points.AddXY(stepsToMoveAbs, 0);
                 }
 
-                // The two markers are created on the first plotted redraw and reused afterwards.
+                // The two markers are created again on each plotted redraw, after the clear above.
                 // Index 0 marks the end of acceleration and index 1 the start of deceleration.
                 if (SpeedProfileChart.ChartAreas["draw"].AxisX.StripLines.Count == 0)
                 {

@@ -288,6 +288,12 @@ namespace MD3MultiAxisConsole
                 }
             }
 
+            // When only address 2 answered, it takes md3[1]'s place, so the move below goes to it.
+            if (pingCount == 1 && md3[2].IsCommunicating)
+            {
+                Array.Reverse(md3, 1, 2);
+            }
+
             // Move some steps.
             if (pingCount > 0)
             {

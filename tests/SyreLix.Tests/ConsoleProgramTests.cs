@@ -27,7 +27,9 @@ namespace SyreLix.Tests
             using (var program = new ConsoleProgram(DeviceStandIn.Program("001_MD3HelloWorld", "MD3HelloWorld.exe"), directory))
             {
                 const string prompt = "refresh the menu: ";
-                int at = program.SendAfter(prompt, 0, "a");
+                // An arrow key before the port is open moves nothing.
+                int at = program.SendAfter(prompt, 0, RIGHT_ARROW);
+                at = program.SendAfter(prompt, at, "a");
                 at = program.SendAfter("[COM3]", at, "\r");
                 at = program.SendAfter(prompt, at, "d");
                 at = program.SendAfter("Connected..............: Communicating", at, "i");
@@ -39,6 +41,7 @@ namespace SyreLix.Tests
                 at = program.SendAfter("T. Stop motion............: Not Moving", at, "q");
                 program.SendAfter("Closing application.", at, "");
                 Assert.True(program.WaitForExit());
+                Assert.DoesNotContain("is not open", program.Output);
             }
             Directory.Delete(directory, true);
         }

@@ -35,6 +35,47 @@ namespace SyreLix.Tests
             Assert.Throws<Exception>(() => queue.Add(3));
         }
 
+        /// <summary>
+        /// Starts two threads that make the call and holds the queue's lock until both wait for it,
+        /// then lets them run one after the other; returns how many calls threw.
+        /// </summary>
+        private static int FailuresOfTwoCallsAtOnce(DataQueue<int> queue, Action call)
+        {
+            int failures = 0;
+            var threads = new Thread[2];
+            lock (queue)
+            {
+                for (int i = 0; i < threads.Length; i++)
+                {
+                    threads[i] = new Thread(() =>
+                    {
+                        try { call(); }
+                        catch (Exception) { Interlocked.Increment(ref failures); }
+                    });
+                    threads[i].Start();
+                }
+                foreach (Thread thread in threads)
+                    while ((thread.ThreadState & ThreadState.WaitSleepJoin) == 0)
+                        Thread.Sleep(1);
+            }
+            foreach (Thread thread in threads)
+                thread.Join();
+            return failures;
+        }
+
+        [Fact]
+        public void TwoThreadsCannotBothTakeTheLastSlotOrItem()
+        {
+            var queue = new DataQueue<int>(2);
+            queue.Add(1);
+            Assert.Equal(1, FailuresOfTwoCallsAtOnce(queue, () => queue.Add(2)));
+            Assert.Equal(2, queue.Length);
+
+            queue.Get();
+            Assert.Equal(1, FailuresOfTwoCallsAtOnce(queue, () => queue.Get()));
+            Assert.True(queue.IsEmpty);
+        }
+
         [Fact]
         public void GetReadsNoMoreThanItHolds()
         {

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Xunit;
 
 namespace SyreLix.Tests
@@ -20,6 +21,8 @@ namespace SyreLix.Tests
         [InlineData(nameof(DeviceManagerScenarios.AFilterThatMatchesNoTypeFindsNothing))]
         [InlineData(nameof(DeviceManagerScenarios.PortsWithoutADeviceAreSkipped))]
         [InlineData(nameof(DeviceManagerScenarios.ShutdownClosesAndClears))]
+        [InlineData(nameof(DeviceManagerScenarios.RemovalsReportTheDevicesLeftOnTheBus))]
+        [InlineData(nameof(DeviceManagerScenarios.ASecondScanStopsTheScanStillRunning))]
         public void RunsBesideTheLibrary(string scenario)
         {
             var program = Process.Start(new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SyreLix.Tests.exe") + " " + scenario)
@@ -125,6 +128,47 @@ namespace SyreLix.Tests
             Assert.Equal(0, mManager.Count);
             Assert.All(devices, device => Assert.False(device.IsOpen));
             Assert.False(((MD3)devices[0]).SerialPort.IsOpen);
+        }
+
+        public void RemovalsReportTheDevicesLeftOnTheBus()
+        {
+            mManager.ScanForDevices(new[] { PORT }, null, true);
+            mManager.OnConnectionChanged -= mConnections.Add;
+            mManager.RemoveDevice(mManager.Devices[2]);
+            Assert.Equal(2, mManager.Count);
+
+            mManager.OnConnectionChanged += mConnections.Add;
+            mConnections.Clear();
+            ((MD3)mManager.Devices[0]).Close();
+
+            Assert.Equal(new[] { 1, 0 }, mConnections.Select(args => args.NumberOfDevicesOnBus));
+            Assert.Equal(0, mManager.Count);
+        }
+
+        public void ASecondScanStopsTheScanStillRunning()
+        {
+            using (new DeviceStandIn("COM43", "1"))
+            {
+                int scansComplete = 0;
+                var bothComplete = new ManualResetEvent(false);
+                mManager.OnScanComplete += (sender, e) =>
+                {
+                    if (Interlocked.Increment(ref scansComplete) == 2)
+                        bothComplete.Set();
+                };
+                // The second scan starts while the first, on its own task, reports its first device.
+                mManager.OnConnectionChanged += args =>
+                {
+                    if (scansComplete == 0 && mConnections.Count == 1)
+                        mManager.ScanForDevices(new[] { PORT }, null, true);
+                };
+
+                mManager.ScanForDevices(new[] { PORT, "COM43" }, null, true, true);
+
+                Assert.True(bothComplete.WaitOne(30000));
+                Assert.Equal(3, mManager.Count);
+                Assert.All(mManager.Devices, device => Assert.Equal(PORT, device.Connection));
+            }
         }
     }
 }

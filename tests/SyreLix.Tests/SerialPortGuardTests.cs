@@ -54,6 +54,7 @@ namespace SyreLix.Tests
         {
             var port = new SerialPortGuard("COM98", 9600);
             Assert.Equal(-1, port.Connect());
+            Assert.Equal("", port.SendReceive("?", "\r"));
             Assert.False(string.IsNullOrEmpty(port.LastError()));
         }
 
