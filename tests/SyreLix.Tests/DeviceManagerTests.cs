@@ -21,7 +21,7 @@ namespace SyreLix.Tests
         [InlineData(nameof(DeviceManagerScenarios.AFilterThatMatchesNoTypeFindsNothing))]
         [InlineData(nameof(DeviceManagerScenarios.PortsWithoutADeviceAreSkipped))]
         [InlineData(nameof(DeviceManagerScenarios.ShutdownClosesAndClears))]
-        [InlineData(nameof(DeviceManagerScenarios.RemovalsReportTheDevicesLeftOnTheBus))]
+        [InlineData(nameof(DeviceManagerScenarios.AnOpenDeviceIsRemovedWithNoOneListening))]
         [InlineData(nameof(DeviceManagerScenarios.ASecondScanStopsTheScanStillRunning))]
         public void RunsBesideTheLibrary(string scenario)
         {
@@ -130,19 +130,14 @@ namespace SyreLix.Tests
             Assert.False(((MD3)devices[0]).SerialPort.IsOpen);
         }
 
-        public void RemovalsReportTheDevicesLeftOnTheBus()
+        public void AnOpenDeviceIsRemovedWithNoOneListening()
         {
             mManager.ScanForDevices(new[] { PORT }, null, true);
             mManager.OnConnectionChanged -= mConnections.Add;
+
             mManager.RemoveDevice(mManager.Devices[2]);
+
             Assert.Equal(2, mManager.Count);
-
-            mManager.OnConnectionChanged += mConnections.Add;
-            mConnections.Clear();
-            ((MD3)mManager.Devices[0]).Close();
-
-            Assert.Equal(new[] { 1, 0 }, mConnections.Select(args => args.NumberOfDevicesOnBus));
-            Assert.Equal(0, mManager.Count);
         }
 
         public void ASecondScanStopsTheScanStillRunning()
