@@ -245,7 +245,7 @@ namespace SyreLix
         /// <returns></returns>
         public String SendReceive(String text, Int32 expectedLength)
         {
-            return SendReceive(text, "", (Int32)expectedLength, MINIMUM_WAIT_FOR_RESPONSE);
+            return SendReceive(text, "", expectedLength, MINIMUM_WAIT_FOR_RESPONSE);
         }
         /// <summary>
         /// Writes the specified text to the serial port, then waits for a response until one of following occurs:
@@ -258,7 +258,7 @@ namespace SyreLix
         /// <returns></returns>
         public String SendReceive(String text, Int32 expectedLength, Int32 timeoutMilliseconds)
         {
-            return SendReceive(text, "", (Int32)expectedLength, timeoutMilliseconds);
+            return SendReceive(text, "", expectedLength, timeoutMilliseconds);
         }
 
         /// <summary>
@@ -312,7 +312,7 @@ namespace SyreLix
                         DiscardOutBuffer();
                         Write(outputBuffer, 0, bytesToSend);
                         DateTime timer = DateTime.Now + TimeSpan.FromMilliseconds(timeoutMS);
-                        Boolean errored = true;
+                        Boolean keepReading = true;
                         do
                         {
                             numberBytesRead = 0;
@@ -329,7 +329,7 @@ namespace SyreLix
                                 // A read that throws, such as the stream ReadTimeout of timeoutMS
                                 // expiring, clears the loop flag and marks the call as failed, so
                                 // the loop ends after this pass.
-                                errored = false;
+                                keepReading = false;
                                 success = false;
                             }
                             bytesRemaining -= numberBytesRead;
@@ -339,8 +339,8 @@ namespace SyreLix
                             }
                             // The loop also ends once the deadline set after the write has passed,
                             // even if every read so far returned without throwing.
-                            errored = errored && (timer > DateTime.Now);
-                        } while ((bytesRemaining > 0) & errored);
+                            keepReading = keepReading && (timer > DateTime.Now);
+                        } while ((bytesRemaining > 0) & keepReading);
                         // The whole buffer is copied, bytesExpected bytes long, including any
                         // unfilled zero tail, so inputBuffer must be at least bytesExpected long
                         // or CopyTo throws and the outer catch returns false.
@@ -404,14 +404,14 @@ namespace SyreLix
                         }
                         Int32 bytesAvailable = BytesToRead;
                         DateTime timer = DateTime.Now + TimeSpan.FromMilliseconds(timeoutMilliseconds);
-                        Boolean errored = true;
+                        Boolean keepReading = true;
                         // A negative length other than -1 skips the read loop entirely.
                         Boolean moreToRead = (expectedLength > 0);
                         Boolean withinTimeout = true;
                         Boolean noTerminator = false;
                         Int32 index;
                         Char[] termstr = terminator.ToCharArray();
-                        while (errored && moreToRead && withinTimeout)
+                        while (keepReading && moreToRead && withinTimeout)
                         {
                             if (bytesAvailable > 0)
                             {
@@ -425,13 +425,13 @@ namespace SyreLix
                                     // In terminator mode characters are read one at a time, so
                                     // reading stops exactly at the terminator and any bytes after
                                     // it stay in the port.
-                                    while ((bytesAvailable > 0) && (errored) && (receivedCharCount < expectedLength))
+                                    while ((bytesAvailable > 0) && (keepReading) && (receivedCharCount < expectedLength))
                                     {
                                         Read(buffer, receivedCharCount, 1);
                                         receivedCharCount++;
                                         if (receivedCharCount >= terminator.Length)
                                         {
-                                            errored = true;
+                                            keepReading = true;
                                             noTerminator = false;
                                             index = 0;
 
@@ -451,7 +451,7 @@ namespace SyreLix
 
                                             if (!noTerminator)
                                             {
-                                                errored = false;
+                                                keepReading = false;
                                             }
                                         }
 
@@ -460,7 +460,7 @@ namespace SyreLix
                                     // Reaching expectedLength without seeing the terminator also
                                     // ends the loop, and the reply is then trimmed as if it ended
                                     // with the terminator.
-                                    moreToRead = (receivedCharCount < expectedLength) && errored;
+                                    moreToRead = (receivedCharCount < expectedLength) && keepReading;
                                 }
                                 else
                                 {
