@@ -230,9 +230,8 @@ namespace SyreLix
                                 IOrderedEnumerable<string> newports =
                                     SerialPort.GetPortNames().OrderBy(name => name);
                                 // These queries are lazy. Both run in the foreach loops below,
-                                // after mPorts has been reassigned, so removedDevices is worked
-                                // out against the new mPorts object. Materialise them before line
-                                // 192 if this order changes.
+                                // after mPorts has been reassigned, and each keeps the port lists
+                                // it was built from.
                                 IEnumerable<string> addedDevices = newports.Except(mPorts);
                                 IEnumerable<string> removedDevices = mPorts.Except(newports);
                                 mPorts = newports;
@@ -455,13 +454,7 @@ namespace SyreLix
                 }
                 catch (Exception e)
                 {
-                    // The loader exceptions are read but not reported. Only the outer message is
-                    // posted.
-                    if (e is ReflectionTypeLoadException)
-                    {
-                        var typeLoadException = e as ReflectionTypeLoadException;
-                        Exception[] loaderExceptions = typeLoadException.LoaderExceptions;
-                    }
+                    // Only the outer message is posted, not a type-load failure's loader exceptions.
                     PostStatusUpdate(@"Caught exception loading supported device types from " + file + @": " + e.Message, Priority.System);
                 }
             }
@@ -687,7 +680,6 @@ namespace SyreLix
                      deviceTypeFilterStrings.Contains(devType.Product) ||
                      deviceTypeFilterStrings.Contains(devType.GetType().Name)))
                 {
-                    var d = devType;
                     try
                     {
                         ScanSettings settings = null;
@@ -699,7 +691,7 @@ namespace SyreLix
                             settings = deviceList.FirstOrDefault(x => x.ToString() == devType.ToString())?.ScanSettings;
                         }
                         else
-                            settings = d.ScanSettings;
+                            settings = devType.ScanSettings;
 
                         PostStatusUpdate("Scanning device type " + devType.Product + " on " + connection,
                             Priority.System);
@@ -725,9 +717,9 @@ namespace SyreLix
 
                         PostStatusUpdate("Exception connecting to device on " + connection + ":\n" + e.Message,
                             Priority.System);
-                        if (d != null && d.IsOpen)
+                        if (devType.IsOpen)
                         {
-                            d.Close();
+                            devType.Close();
                         }
                     }
                 }
