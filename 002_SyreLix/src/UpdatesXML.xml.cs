@@ -64,7 +64,7 @@ namespace SyreLix
         {
             XDocument xDocument = null;
 
-            var obj = (object)null;
+            object obj = null;
             var initializeConfiguration = false;
             var exceptionMessage = string.Empty;
 
