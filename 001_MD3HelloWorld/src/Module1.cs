@@ -35,13 +35,11 @@ namespace MD3HelloWorld
             set
             {
                 ErrorMessageEventHandler evt = new ErrorMessageEventHandler(OnError);
-                MD3 mD3 = _MyMD3;
-                if (mD3 != null)
-                    mD3.OnError -= evt;
+                if (_MyMD3 != null)
+                    _MyMD3.OnError -= evt;
                 _MyMD3 = value;
-                mD3 = _MyMD3;
-                if (mD3 != null)
-                    mD3.OnError += evt;
+                if (_MyMD3 != null)
+                    _MyMD3.OnError += evt;
             }
         }
 
@@ -94,10 +92,10 @@ namespace MD3HelloWorld
         {
             PrintHeader();
 
-            // Rereads registers 17 to 19 before each redraw, so the settings shown are the ones
-            // currently on the device.
+            // Rereads MovementStatus, DriverEnable and ErrorStatus before each redraw, so the
+            // settings shown are the ones currently on the device.
             if (MyMD3.IsOpen)
-               MyMD3.ReadAllRegisters(17, 3, true);
+               MyMD3.ReadAllRegisters((byte)MD3.Register.MovementStatus, 3, true);
 
             Console.Write("  A. PortName...............: ");
             DisplayValue(string.Format("{0}", MyMD3.PortName));
@@ -158,7 +156,7 @@ namespace MD3HelloWorld
                 DisplayValue(Convert.ToString(Math.Pow(2, MyMD3.HomingSpeedDivisorIndex)));
 
                 Console.Write("  P. Detection Mode.........: ");
-                DisplayValue(GetHomingDectionModeIndexToString(MyMD3.HomingModeIndex));
+                DisplayValue(GetHomingDetectionModeIndexToString(MyMD3.HomingModeIndex));
 
                 Console.WriteLine("  R. Home");
                 Console.WriteLine("  S. Save Settings to EEPROM");
@@ -935,13 +933,12 @@ namespace MD3HelloWorld
             var phaseCurrentParameter = 0;
             if (amps > 0.0f)
             {
-                var localAmps = amps;
-                if (localAmps >= 0.5f && localAmps <= 2.0f)
+                if (amps >= 0.5f && amps <= 2.0f)
                 {
                     amps = (float)Math.Round(amps, 1);
                     phaseCurrentParameter = (int)Math.Round(amps / 0.1d);
                 }
-                else if (localAmps >= 2.1f && localAmps <= 7)
+                else if (amps >= 2.1f && amps <= 7)
                 {
                     // Rounds to the nearest half amp, with halves going away from zero. For
                     // example, 2.25 A becomes 4.5 after doubling, rounds to 5, and halves back to
@@ -961,12 +958,11 @@ namespace MD3HelloWorld
         /// </summary>
         private static float GetPhaseCurrentParameterToAmps(int phaseCurrentParameter)
         {
-            var localPhaseCurrentParameter = phaseCurrentParameter;
-            if (localPhaseCurrentParameter >= 5 && localPhaseCurrentParameter <= 20)
+            if (phaseCurrentParameter >= 5 && phaseCurrentParameter <= 20)
             {
                 return (float)(phaseCurrentParameter * 0.1d);
             }
-            else if (localPhaseCurrentParameter >= 21 && localPhaseCurrentParameter <= 30)
+            else if (phaseCurrentParameter >= 21 && phaseCurrentParameter <= 30)
             {
                 return (float)((phaseCurrentParameter - 16) * 0.5d);
             }
@@ -976,9 +972,9 @@ namespace MD3HelloWorld
             }
         }
 
-        private static string GetHomingDectionModeIndexToString(int dectionMode)
+        private static string GetHomingDetectionModeIndexToString(int detectionMode)
         {
-            switch (dectionMode)
+            switch (detectionMode)
             {
                 case 0:
                     return "J2.2 Home Sensor Input (Stops Immediately)";
