@@ -32,7 +32,7 @@ namespace MD3MultiAxisConsole
             {
                 System.Threading.Thread.Sleep(10);
             }
-            ConsoleKeyInfo v = Console.ReadKey(true); // Clear the key.
+            Console.ReadKey(true); // Clear the key.
 
             RunSharedPortExample(portName);
 
@@ -42,7 +42,7 @@ namespace MD3MultiAxisConsole
             {
                 System.Threading.Thread.Sleep(10);
             }
-            v = Console.ReadKey(true); // Clear the key.
+            Console.ReadKey(true); // Clear the key.
         }
 
         private static string GetComPort()
