@@ -50,7 +50,7 @@ namespace MD3Demo
                 }
 
                 else
-                    mParentForm.Log(Form1.LogType.Status, string.Format("Downloading firmware... {0}%.  Do not disconnect device.", args.Data)); ;
+                    mParentForm.Log(Form1.LogType.Status, string.Format("Downloading firmware... {0}%.  Do not disconnect device.", args.Data));
                 progressBar1.Visible = progressBar1.Value > 0;
             }
         }

@@ -112,7 +112,7 @@ namespace MD3Demo
 
                 // Y runs from 0 to 110% of the peak on the side of motion, with one interval per
                 // peak so gridlines fall at 0 and the peak.
-                SpeedProfileChart.ChartAreas["draw"].AxisY.Minimum = mStepsToMove > 0 ? 0 : Math.Round(-maxVelocity * 1.1); ;
+                SpeedProfileChart.ChartAreas["draw"].AxisY.Minimum = mStepsToMove > 0 ? 0 : Math.Round(-maxVelocity * 1.1);
                 SpeedProfileChart.ChartAreas["draw"].AxisY.Maximum = mStepsToMove > 0 ? Math.Round(maxVelocity * 1.1) : 0;
                 SpeedProfileChart.ChartAreas["draw"].AxisY.Interval = Math.Round(maxVelocity);
 
@@ -168,7 +168,7 @@ namespace MD3Demo
                 SpeedProfileChart.ChartAreas["draw"].AxisX.StripLines[0].Interval = stepsToMoveAbs;
 
                 SpeedProfileChart.ChartAreas["draw"].AxisX.StripLines[1].StripWidth = Math.Abs(stepsToMoveAbs) > 5 ? .001 : .01;
-                SpeedProfileChart.ChartAreas["draw"].AxisX.StripLines[1].IntervalOffset = (double)(accelerationRange + cruisingRange);
+                SpeedProfileChart.ChartAreas["draw"].AxisX.StripLines[1].IntervalOffset = accelerationRange + cruisingRange;
                 SpeedProfileChart.ChartAreas["draw"].AxisX.StripLines[1].Text = (accelerationRange + cruisingRange).ToString("F0");
                 SpeedProfileChart.ChartAreas["draw"].AxisX.StripLines[1].Interval = stepsToMoveAbs;
             }
