@@ -24,7 +24,7 @@ namespace SyreLix.Tests
         {
             string directory = NewDirectory();
             using (new DeviceStandIn("COM3", "1 2 3", directory))
-            using (var program = new ConsoleProgram(DeviceStandIn.Program("001_MD3HelloWorld", "MD3HelloWorld.exe"), directory))
+            using (var program = new ConsoleProgram(DeviceStandIn.Program("MD3HelloWorld", "MD3HelloWorld.exe"), directory))
             {
                 const string prompt = "refresh the menu: ";
                 // An arrow key before the port is open moves nothing.
@@ -51,7 +51,7 @@ namespace SyreLix.Tests
         {
             string directory = NewDirectory();
             using (new DeviceStandIn("COM3", "1 2 3", directory))
-            using (var program = new ConsoleProgram(DeviceStandIn.Program("004_MD3MultiAxisConsole", "MD3MultiAxisConsole.exe"), directory))
+            using (var program = new ConsoleProgram(DeviceStandIn.Program("MD3MultiAxisConsole", "MD3MultiAxisConsole.exe"), directory))
             {
                 int at = program.SendAfter("[COM3]", 0, "\r");
                 at = program.SendAfter("ScanDevices found 3 MD3(s).", at, "");
@@ -74,7 +74,7 @@ namespace SyreLix.Tests
             string directory = NewDirectory();
             using (new DeviceStandIn("COM3", "1 2", directory))
             {
-                string example = DeviceStandIn.Program(Path.Combine("002_SyreLix", "example"), "SyreLixExample.exe");
+                string example = DeviceStandIn.Program(Path.Combine("SyreLix", "example"), "SyreLixExample.exe");
                 var program = Process.Start(new ProcessStartInfo("mono", example + " " + Path.Combine(Path.GetDirectoryName(example), "updates.xml") + " COM3")
                 {
                     WorkingDirectory = directory,
